@@ -30,7 +30,7 @@ namespace Example
                 { "beginSoundString", "Play_huntress_shift_mini_blink" }, { "endSoundString", "Play_huntress_shift_end" }, { "blinkDistance", 25f }
             };
             BlinkState.blinkPrefab = new GameObject("HuntressBlinkEffect");
-            BuffCatalog.buffDefs = new[] { new BuffDef { name = "bdArmorBoost" }, new BuffDef { name = "bdCloak" }, new BuffDef { name = "bdPulverized" }, new BuffDef { name = "bdSlow50" } };
+            BuffCatalog.buffDefs = new[] { new BuffDef { name = "bdArmorBoost" }, new BuffDef { name = "bdCloak" }, new BuffDef { name = "bdPulverizeBuildup" }, new BuffDef { name = "bdPulverized" }, new BuffDef { name = "bdSlow50" } };
 
             Commando = Body("CommandoBody", Skill("FirePistol", typeof(FirePistol2)), Skill("Roll", typeof(DodgeState)), Skill("Barrage", typeof(FireBarrage)));
             SkillDef blink = Skill("HuntressBodyBlink", typeof(BlinkState));

@@ -92,7 +92,7 @@ namespace CommandoBuff
                         try
                         {
                             if (original != null) keep = original(ba, ref hitInfo);
-                            ApplyRandomDebuff(hitInfo);
+                            ApplyRandomDebuff(hitInfo, ba.owner);
                         }
                         catch (Exception e) { Inst.Logger.LogWarning("debuff err: " + e.Message); }
                         return keep;
@@ -228,13 +228,13 @@ namespace CommandoBuff
 
         void FindPulverizeBuff()
         {
-            // Scans indices 0 to 255 and keeps the first buff whose name contains "Pulverize",
+            // Scans indices 0 to 255 and keeps the first buff whose name contains "Pulverized",
             // ignoring case.
             for (int i = 0; i < 256; i++)
             {
                 BuffDef bd = BuffCatalog.GetBuffDef((BuffIndex)i);
                 if (bd == null || bd.name == null) continue;
-                if (bd.name.IndexOf("Pulverize", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (bd.name.IndexOf("Pulverized", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     pulverizeBuff = i;
                     Logger.LogInfo("pulverize buff = " + bd.name + " (" + i + ")");
@@ -244,7 +244,7 @@ namespace CommandoBuff
             Logger.LogWarning("pulverize buff not found");
         }
 
-        void ApplyRandomDebuff(BulletAttack.BulletHit hitInfo)
+        void ApplyRandomDebuff(BulletAttack.BulletHit hitInfo, GameObject attacker)
         {
             HurtBox hb = hitInfo.hitHurtBox;
             if (hb == null) hb = hitInfo.hurtBox;
@@ -270,12 +270,12 @@ namespace CommandoBuff
             }
             else if (pick == 1)
             {
-                // The damage over time is credited to the plugin's own object, not to the shooter.
-                DotController.InflictDot(victim, Inst.gameObject, DotController.DotIndex.Burn, 5f, 1f, null);
+                // The damage over time is credited to the shooter.
+                DotController.InflictDot(victim, attacker, DotController.DotIndex.Burn, 5f, 1f, null);
             }
             else
             {
-                DotController.InflictDot(victim, Inst.gameObject, DotController.DotIndex.Bleed, 3f, 1f, null);
+                DotController.InflictDot(victim, attacker, DotController.DotIndex.Bleed, 3f, 1f, null);
             }
         }
 

@@ -112,7 +112,7 @@ namespace RoR2
 
         public static void InflictDot(GameObject victimObject, GameObject attackerObject, DotIndex dotIndex, float duration, float damageMultiplier, uint? maxStacksFromAttacker)
         {
-            victimObject.GetComponent<CharacterBody>().afflictions.Add(dotIndex + " " + duration + "s");
+            victimObject.GetComponent<CharacterBody>().afflictions.Add(dotIndex + " " + duration + "s by " + attackerObject.name);
         }
     }
 

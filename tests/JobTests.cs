@@ -79,7 +79,7 @@ public class JobTests
         Host.Bullet(Pass, Host.Beetle, Host.Commando, Host.Beetle, Host.Beetle);
         List<string> added = got.GetRange(start, got.Count - start);
         int p = added.IndexOf("bdPulverized");
-        Assert.Equal(new[] { "bdPulverized", "Burn 5s", "Bleed 3s" }, added.Skip(p).Concat(added.Take(p)));
+        Assert.Equal(new[] { "bdPulverized", "Burn 5s by CommandoBody", "Bleed 3s by CommandoBody" }, added.Skip(p).Concat(added.Take(p)));
         Assert.Empty(Afflictions(Host.Commando));
     }
 
