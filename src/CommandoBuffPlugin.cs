@@ -92,7 +92,7 @@ namespace CommandoBuff
                         try
                         {
                             if (original != null) keep = original(ba, ref hitInfo);
-                            ApplyRandomDebuff(hitInfo, ba.owner);
+                            ApplyNextDebuff(hitInfo, ba.owner);
                         }
                         catch (Exception e) { Inst.Logger.LogWarning("debuff err: " + e.Message); }
                         return keep;
@@ -244,7 +244,7 @@ namespace CommandoBuff
             Logger.LogWarning("pulverize buff not found");
         }
 
-        void ApplyRandomDebuff(BulletAttack.BulletHit hitInfo, GameObject attacker)
+        void ApplyNextDebuff(BulletAttack.BulletHit hitInfo, GameObject attacker)
         {
             HurtBox hb = hitInfo.hitHurtBox;
             if (hb == null) hb = hitInfo.hurtBox;
