@@ -80,8 +80,7 @@ namespace CommandoBuff
             On.RoR2.BulletAttack.Fire += (orig, self) =>
             {
                 var original = self.hitCallback;
-                bool firing = IsFiringBarrage(self.owner);
-                if (firing)
+                if (IsFiringBarrage(self.owner))
                 {
                     // The wrapper runs only for bullets fired while the owner is in FireBarrage or
                     // PrepBarrage. The original callback's result is kept, and the debuff is
