@@ -25,10 +25,11 @@ namespace On.EntityStates.Commando.CommandoWeapon
     using Pistol = global::EntityStates.Commando.CommandoWeapon.FirePistol2;
     using Barrage = global::EntityStates.Commando.CommandoWeapon.FireBarrage;
 
-    public static class FirePistol2
+    // The OnEnter hook of a state type; each state gets its own chain.
+    public class StateOnEnter<T>
     {
-        public delegate void orig_OnEnter(Pistol self);
-        public delegate void hook_OnEnter(orig_OnEnter orig, Pistol self);
+        public delegate void orig_OnEnter(T self);
+        public delegate void hook_OnEnter(orig_OnEnter orig, T self);
         internal static orig_OnEnter onEnter = self => { };
 
         public static event hook_OnEnter OnEnter
@@ -38,18 +39,9 @@ namespace On.EntityStates.Commando.CommandoWeapon
         }
     }
 
-    public static class FireBarrage
-    {
-        public delegate void orig_OnEnter(Barrage self);
-        public delegate void hook_OnEnter(orig_OnEnter orig, Barrage self);
-        internal static orig_OnEnter onEnter = self => { };
+    public class FirePistol2 : StateOnEnter<Pistol> { }
 
-        public static event hook_OnEnter OnEnter
-        {
-            add { orig_OnEnter inner = onEnter; onEnter = self => value(inner, self); }
-            remove { throw new NotSupportedException(); }
-        }
-    }
+    public class FireBarrage : StateOnEnter<Barrage> { }
 }
 
 namespace On.EntityStates.Huntress
